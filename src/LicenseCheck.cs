@@ -35,7 +35,7 @@ static class LicenseCheck
         {
             var body = Base64UrlDecode(parts[1]);
             var sig  = Base64UrlDecode(parts[2]);
-            var pub  = Convert.FromHexString(PubKeyHex);
+            var pub  = Org.BouncyCastle.Utilities.Encoders.Hex.Decode(PubKeyHex);
             var v    = new Ed25519Signer();
             v.Init(false, new Ed25519PublicKeyParameters(pub, 0));
             v.BlockUpdate(body, 0, body.Length);

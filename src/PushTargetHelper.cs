@@ -6,8 +6,8 @@ namespace TabPulseWin;
 
 static class PushTargetHelper
 {
-    /// <summary>Normalize pushTarget input. Returns (url, detected, keyId).</summary>
-    public static (string url, string detected, string? keyId) Normalize(string? rawInput)
+    /// <summary>Normalize pushTarget input. Returns (url, channel, keyId).</summary>
+    public static (string url, string channel, string? keyId) Normalize(string? rawInput)
     {
         var t = (rawInput ?? "").Trim();
         // "none" is kept apart from "invalid" so empty input can be told from rejected input.
@@ -70,7 +70,7 @@ static class PushTargetHelper
         if (ip.IsIPv4MappedToIPv6) ip = ip.MapToIPv4();
         if (IPAddress.IsLoopback(ip) || ip.Equals(IPAddress.Any) || ip.Equals(IPAddress.IPv6Any)) return true;
         if (ip.AddressFamily == AddressFamily.InterNetworkV6)
-            return ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || ip.IsIPv6UniqueLocal;
+            return ip.IsIPv6LinkLocal || ip.IsIPv6SiteLocal || (ip.GetAddressBytes()[0] & 0xFE) == 0xFC;
         var b = ip.GetAddressBytes();
         return b[0] == 0 || b[0] == 10 || b[0] == 127 ||
                (b[0] == 169 && b[1] == 254) ||
