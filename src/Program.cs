@@ -1,10 +1,4 @@
 using System.Windows.Forms;
-using System.Text.Json;
-using System.Text.Json.Nodes;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Collections.Concurrent;
-using System.Threading.Channels;
 
 namespace TabPulseWin;
 internal static class Program
